@@ -121,6 +121,7 @@ namespace SCADA.NetCamera.HCNetSDKCom
                 Log.Error(str);
                 return;
             }
+            m_lUserID = -1;
         }
 
         /// <summary>

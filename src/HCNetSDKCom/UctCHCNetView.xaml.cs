@@ -17,7 +17,7 @@ namespace SCADA.NetCamera.HCNetSDKCom
     [Description("海康网络相机视图")]
     public partial class UctCHCNetView : UserControl, IDisposable, INotifyPropertyChanged
     {
-        int m_lUserID;
+        int m_lUserID = -1;
         /// <summary>
         /// -1 means no preview. Any value of zero or above is a handle returned by
         /// NET_DVR_RealPlay_V40.
@@ -72,10 +72,10 @@ namespace SCADA.NetCamera.HCNetSDKCom
             //登录设备 Login the device
             //m_lUserID>=0表示登录成功 if m_lUserID< 0 ,failed
 
-            Log = LoggerHelper.Logger.CreateLogger($"NetCamera {ipAddress}:{port}");
-            // A positive m_lUserID counts as an open session. Stop has to run before logging in to
+            Log = CommonLib.LoggerHelper.Logger.CreateLogger($"NetCamera {ipAddress}:{port}");
+            // An m_lUserID of 0 or above is an open session. Stop has to run before logging in to
             // another address.
-            if (m_lUserID > 0)
+            if (m_lUserID >= 0)
             {
                 Log.Warn(" 已登录,请断开后重新登录");
 
@@ -124,7 +124,7 @@ namespace SCADA.NetCamera.HCNetSDKCom
                         CHCNetSDK.NET_DVR_DEVICEINFO_V30 DeviceInfo = new CHCNetSDK.NET_DVR_DEVICEINFO_V30();
                         // If a session is already open, this pass only logs off and returns. The
                         // next ReConnect call then performs a fresh login.
-                        if (m_lUserID > 0)
+                        if (m_lUserID >= 0)
                         {
 
 
@@ -177,7 +177,7 @@ namespace SCADA.NetCamera.HCNetSDKCom
                 }
 
                 //注销登录 Logout the device
-                if (m_lUserID > 0)
+                if (m_lUserID >= 0)
                 {
                     if (!CHCNetSDK.NET_DVR_Logout(m_lUserID))
                     {
