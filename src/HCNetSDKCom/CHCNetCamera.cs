@@ -34,7 +34,6 @@ namespace SCADA.NetCamera.HCNetSDKCom
             m_bInitSDK = CHCNetSDK.NET_DVR_Init();
         }
 
-
         /// <summary>
         /// Logs in and starts the live preview before it returns. A failure is logged and leaves
         /// the control stopped.
