@@ -24,6 +24,12 @@ namespace SCADA.NetCamera.HCNetSDKCom
         /// </summary>
         public const string DevicePassword = "Camera2026";
 
+        /// <summary>
+        /// Set by a test to cut the device's stream link, as a network fault does: starting a
+        /// transfer then fails and a running one reports 200.
+        /// </summary>
+        public static volatile bool StreamLinkDown;
+
         public const uint NET_DVR_GET_IPPARACFG_V40 = 1062;
         public const uint NET_DVR_PLAYSTART = 1;
 
@@ -327,6 +333,10 @@ namespace SCADA.NetCamera.HCNetSDKCom
                 {
                     return Fail(23);
                 }
+                if (StreamLinkDown)
+                {
+                    return Fail(8);
+                }
                 download.Started = true;
                 return true;
             }
@@ -334,7 +344,8 @@ namespace SCADA.NetCamera.HCNetSDKCom
 
         /// <summary>
         /// Each call after the start writes the next quarter of the recording and returns the
-        /// percent written; 0 before the start, -1 for an unknown handle.
+        /// percent written; 0 before the start, 200 while the stream link is down, -1 for an
+        /// unknown handle.
         /// </summary>
         public static int NET_DVR_GetDownloadPos(int lFileHandle)
         {
@@ -352,6 +363,10 @@ namespace SCADA.NetCamera.HCNetSDKCom
                 if (!download.Started)
                 {
                     return 0;
+                }
+                if (StreamLinkDown)
+                {
+                    return 200;
                 }
                 download.Quarters = Math.Min(4, download.Quarters + 1);
                 for (; download.Written < download.Seconds * download.Quarters / 4; download.Written++)

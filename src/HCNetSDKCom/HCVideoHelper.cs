@@ -254,6 +254,8 @@ namespace SCADA.NetCamera.HCNetSDKCom
                 uint iErrCode = CHCNetSDK.NET_DVR_GetLastError();
                 string strErr = "NET_DVR_PLAYSTART failed, error code= " + iErrCode;
                 Log.Error(strErr);
+                CHCNetSDK.NET_DVR_StopGetFile(m_lDownHandle);
+                m_lDownHandle = -1;
                 return;
             }
             // Progress is polled once a second.
@@ -263,9 +265,9 @@ namespace SCADA.NetCamera.HCNetSDKCom
         private Timer timerDownload;
         /// <summary>
         /// Runs on a thread-pool thread, so ProgressReport handlers run there too. A value of 100
-        /// ends the download and frees the handle. A value of 200 stops polling. If StopGetFile
-        /// fails, the method returns before reporting, keeping the handle and timer, so the next
-        /// tick tries again.
+        /// ends the download and frees the handle. A value of 200 stops polling, ends the download
+        /// and frees the handle. If StopGetFile fails at 100, the method returns before reporting,
+        /// keeping the handle and timer, so the next tick tries again.
         /// </summary>
         private void M_timer_Elapsed(object sender, ElapsedEventArgs e)
 
@@ -287,6 +289,8 @@ namespace SCADA.NetCamera.HCNetSDKCom
             if (pro == 200)                     //the progressbar value is 200 while the network is abnormal
             {
                 Log.Error("The downloading is abnormal for the abnormal network!");
+                CHCNetSDK.NET_DVR_StopGetFile(m_lDownHandle);
+                m_lDownHandle = -1;
                 timerDownload.Stop();
             }
             // Every tick reports the raw value, including the final 100 or 200.

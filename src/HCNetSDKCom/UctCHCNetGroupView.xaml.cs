@@ -30,6 +30,10 @@ namespace SCADA.NetCamera.HCNetSDKCom
         }
         public void Start(IEnumerable<NetCameraConfig> configs, int column = 1)
         {
+            // A second Start replaces the cameras and the layout of the first.
+            Stop();
+            this.CameraPannel.ColumnStyles.Clear();
+            this.CameraPannel.RowStyles.Clear();
             CameraPannel.ColumnCount = column;
             for (int i = 0; i < CameraPannel.ColumnCount; i++)
             {

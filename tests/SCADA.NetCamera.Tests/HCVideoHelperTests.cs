@@ -27,11 +27,7 @@ namespace SCADA.NetCamera.Tests
 
             Assert.True(helper.Login());
             helper.DownVedioByTime(start, start.AddSeconds(20), path);
-            var reported = new List<int>();
-            while (!reported.Contains(100) && progress.TryTake(out int value, 10000))
-            {
-                reported.Add(value);
-            }
+            var reported = ReportsUntilDone(progress);
             helper.Logout();
 
             Assert.Equal(new[] { 25, 50, 75, 100 }, reported);
@@ -40,6 +36,44 @@ namespace SCADA.NetCamera.Tests
             Assert.All(lines, l => Assert.StartsWith("channel 33 ", l));
             Assert.EndsWith("2026-12-01 08:00:00", lines.First());
             Assert.EndsWith("2026-12-01 08:00:19", lines.Last());
+        }
+
+        static List<int> ReportsUntilDone(BlockingCollection<int> progress)
+        {
+            var reported = new List<int>();
+            while (!reported.Contains(100) && !reported.Contains(200) && progress.TryTake(out int value, 10000))
+            {
+                reported.Add(value);
+            }
+            return reported;
+        }
+
+        [Fact]
+        public void AFailedTransferLetsTheNextDownloadRun()
+        {
+            string path = Path.GetTempFileName();
+            var start = new DateTime(2026, 12, 1, 8, 0, 0);
+            var progress = new BlockingCollection<int>();
+            var helper = new HCVideoHelper(Config());
+            helper.ProgressReport += (s, e) => progress.Add(e.Progress);
+            Assert.True(helper.Login());
+
+            // The stream link is down when the transfer starts, then drops while it runs.
+            CHCNetSDK.StreamLinkDown = true;
+            helper.DownVedioByTime(start, start.AddSeconds(20), path);
+            CHCNetSDK.StreamLinkDown = false;
+            helper.DownVedioByTime(start, start.AddSeconds(20), path);
+            progress.TryTake(out int first, 10000);
+            CHCNetSDK.StreamLinkDown = true;
+            var broken = ReportsUntilDone(progress);
+            CHCNetSDK.StreamLinkDown = false;
+            helper.DownVedioByTime(start, start.AddSeconds(20), path);
+            var again = ReportsUntilDone(progress);
+            helper.Logout();
+
+            Assert.Equal(25, first);
+            Assert.Equal(new[] { 200 }, broken);
+            Assert.Equal(new[] { 25, 50, 75, 100 }, again);
         }
 
         [Fact]
