@@ -50,7 +50,7 @@ namespace SCADA.NetCamera.HCNetSDKCom
                 // Created here but not started; DownVedioByTime enables it once a download is
                 // running.
                 timerDownload = new Timer(1000);
-                timerDownload.Elapsed += M_timer_Elapsed;
+                timerDownload.Elapsed += TimerDownload_Elapsed;
             }
             catch (Exception)
             {
@@ -81,19 +81,17 @@ namespace SCADA.NetCamera.HCNetSDKCom
 
                 CHCNetSDK.NET_DVR_DEVICEINFO_V30 DeviceInfo = new CHCNetSDK.NET_DVR_DEVICEINFO_V30();
                 m_lUserID = CHCNetSDK.NET_DVR_Login_V30(DVRIPAddress, DVRPortNumber, DVRUserName, DVRPassword, ref DeviceInfo);
-                uint iErrCode;
                 if (m_lUserID < 0)
                 {
                     iLastErr = CHCNetSDK.NET_DVR_GetLastError();
-                    iErrCode = CHCNetSDK.NET_DVR_GetLastError();
-                    string strErr = "NET_DVR_Login_V30 failed, error code= " + iErrCode + "  " + HCHelper.GetErrorDesc(iErrCode) ;
+                    string strErr = "NET_DVR_Login_V30 failed, error code= " + iLastErr + "  " + HCHelper.GetErrorDesc(iLastErr);
                     Log?.Error(strErr);
                     return false;
                 }
                 else
                 {
                     Log?.Debug(string.Format("{0}:{1} 登录成功", CameraConfig.IpAddress, CameraConfig.Port));
-                    uint dwAChanTotalNum = (uint)DeviceInfo.byChanNum;
+                    uint dwAChanTotalNum = DeviceInfo.byChanNum;
                     // The digital channel count is split across two bytes. For example,
                     // byIPChanNum 32 and byHighDChanNum 1 give 32 + 256 * 1 = 288.
                     uint dwDChanTotalNum = (uint)DeviceInfo.byIPChanNum + 256 * (uint)DeviceInfo.byHighDChanNum;
@@ -154,7 +152,7 @@ namespace SCADA.NetCamera.HCNetSDKCom
                 //列出模拟通道对应的信息
                 for (i = 0; i < dwAChanTotalNum; i++)
                 {
-                    chanNoList[i] = (int)i + (int)DeviceInfo.byStartChan;
+                    chanNoList[i] = (int)i + DeviceInfo.byStartChan;
                 }
                 byte byStreamType;
 
@@ -235,8 +233,7 @@ namespace SCADA.NetCamera.HCNetSDKCom
             // Comes from Login; it stays 0 if Login never resolved a channel.
             struDownPara.dwChannel = channel; //通道号
 
-            string sSavedFileName = savePath;
-            m_lDownHandle = (int)CHCNetSDK.NET_DVR_GetFileByTime_V40(m_lUserID, sSavedFileName, ref struDownPara);
+            m_lDownHandle = CHCNetSDK.NET_DVR_GetFileByTime_V40(m_lUserID, savePath, ref struDownPara);
             Log.Info("开始下载视屏,开始时间:" + startDate.ToString("yyyy-MM-dd HH:mm:ss") + "," + endDate.ToString("yyyy-MM-dd HH:mm:ss") + ",位置:" + savePath);
             if (m_lDownHandle < 0)
             {
@@ -269,11 +266,9 @@ namespace SCADA.NetCamera.HCNetSDKCom
         /// and frees the handle. If StopGetFile fails at 100, the method returns before reporting,
         /// keeping the handle and timer, so the next tick tries again.
         /// </summary>
-        private void M_timer_Elapsed(object sender, ElapsedEventArgs e)
-
+        private void TimerDownload_Elapsed(object sender, ElapsedEventArgs e)
         {
-            int pro = 0;
-            pro = CHCNetSDK.NET_DVR_GetDownloadPos(m_lDownHandle);
+            int pro = CHCNetSDK.NET_DVR_GetDownloadPos(m_lDownHandle);
             if (pro == 100)                     //the progressbar value is 100 while the file download finished
             {
                 if (!CHCNetSDK.NET_DVR_StopGetFile(m_lDownHandle))
