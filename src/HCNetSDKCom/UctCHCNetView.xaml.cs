@@ -42,7 +42,7 @@ namespace SCADA.NetCamera.HCNetSDKCom
             try
             {
                 MI_ReConnect.Click += MI_ReConnect_Click;
-                Camera.MouseDoubleClick += Camera_MouseDoubleClick; ;
+                Camera.MouseDoubleClick += Camera_MouseDoubleClick;
                 btn.MouseDoubleClick += Btn_MouseDoubleClick;
                 btn.Click += Btn_Click;
                 // NET_DVR_Init is only attempted on a 64-bit OS. Elsewhere m_bInitSDK stays false,
@@ -108,12 +108,12 @@ namespace SCADA.NetCamera.HCNetSDKCom
             {
                 try
                 {
-                    string str3 = IpAddress.Trim();
+                    string ipAddress = IpAddress.Trim();
                     // Port is narrowed to short. Values above 32767 wrap to negative, e.g. 37777
                     // becomes -27759.
-                    short nPort = (short)(Port);
-                    string str1 = UserName.Trim();
-                    string str2 = Password.Trim();
+                    short nPort = (short)Port;
+                    string userName = UserName.Trim();
+                    string password = Password.Trim();
                     if (m_bInitSDK == true)
                     {
                         this.Dispatcher.BeginInvoke(new Action(() =>
@@ -131,7 +131,7 @@ namespace SCADA.NetCamera.HCNetSDKCom
                             Logoff();
                             return;
                         }
-                        m_lUserID = CHCNetSDK.NET_DVR_Login_V30(str3, nPort, str1, str2, ref DeviceInfo);
+                        m_lUserID = CHCNetSDK.NET_DVR_Login_V30(ipAddress, nPort, userName, password, ref DeviceInfo);
                         if (m_lUserID < 0)
                         {
                             uint iLastErr = CHCNetSDK.NET_DVR_GetLastError();
@@ -315,7 +315,7 @@ namespace SCADA.NetCamera.HCNetSDKCom
                         var str = $"{IpAddress}:{Port} NET_DVR_RealPlay_V40 failed, error code= " + iLastErr;
                         str += " " + HCHelper.GetErrorDesc(iLastErr);
                         //预览失败，输出错误号
-                        Log.Warn(str ?? "");
+                        Log.Warn(str);
 
                         return;
                     }
@@ -393,7 +393,7 @@ namespace SCADA.NetCamera.HCNetSDKCom
 
         }
 
-        #region IDisponse 成员
+        #region IDisposable 成员
 
         public void Dispose()
         {
